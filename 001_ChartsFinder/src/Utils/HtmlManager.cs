@@ -257,14 +257,11 @@ namespace ChartsFinder.Utils
         /// <returns>True or False</returns>
         public bool GetAllAirportsWithCharts()
         {
+            UpdateUrl();
             string urlAllAirports = UrlWithoutSia + "FR-menu-fr-FR.html";
 
             try
             {
-                // UpdateUrl runs after urlAllAirports was built, so a change in the settings only
-                // affects the menu URL on the next call.
-                UpdateUrl();
-
                 // The site is reached over HTTPS, and TLS 1.2 is forced for the whole process
                 // because .NET Framework 4.5.2 does not offer it by default.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -342,9 +339,7 @@ namespace ChartsFinder.Utils
                     // Sélection de la node où se trouve l'url vers la carte.
                     HtmlNode node1 = DocumentEnr.DocumentNode.SelectNodes("/html/body/div[@id='ENR-6']/div/div[contains(@class,'Figure')]/div/a").First();
 
-                    // Only the first two chart links are meant to count: the first sets UrlInf and
-                    // every later one sets UrlSup, so when there are more than two links the last
-                    // one wins.
+                    // Only the first two chart links count: the first sets UrlInf, the second UrlSup.
                     if (index == 0)
                     {
                         Settings.Default.UrlInf = UrlWithoutSia + node1.GetAttributeValue("href", "error");
@@ -352,9 +347,8 @@ namespace ChartsFinder.Utils
                     }
                     else if (index == 1)
                     {
-                        // UrlSup is built with an extra "/" between the base and the href, unlike
-                        // UrlInf.
-                        Settings.Default.UrlSup = UrlWithoutSia + "/" + node1.GetAttributeValue("href", "error");
+                        Settings.Default.UrlSup = UrlWithoutSia + node1.GetAttributeValue("href", "error");
+                        index++;
                     }
                 }
 
