@@ -56,7 +56,7 @@ namespace ChartsFinder.Objects
         {
             // Counts 28-day blocks from 1 January, e.g. day 57 gives (56 / 28) + 1 = 3.
             int ordinal = ((release.DayOfYear - 1) / 28) + 1;
-            return string.Format("{0}{1}", release.Year % 100, ordinal.ToString("D2"));
+            return string.Format("{0}{1}", (release.Year % 100).ToString("D2"), ordinal.ToString("D2"));
         }
 
 
