@@ -56,14 +56,16 @@ namespace UpdateChecker
         private string FormatLineBreak(string html)
         {
             // Any run of non-word characters between a closing '>' (or a line end) and the next
-            // '<' becomes one line break, so "</p>\n  <p>" yields a single NewLine.
+            // '<' becomes one line break, then every tag is removed, so "<p>a</p>\n  <p>b</p>"
+            // yields "a", NewLine, "b".
             Regex lineBreakRegex = new Regex(@"(>|$)(\W|\n|\r)+<", RegexOptions.Multiline);
             string text = html;
 
             // Entities are decoded before the replacement, so an encoded "&lt;" also counts as a
             // '<' for the pattern.
             text = WebUtility.HtmlDecode(text);
-            text = lineBreakRegex.Replace(text, Environment.NewLine);
+            text = lineBreakRegex.Replace(text, "$1" + Environment.NewLine + "<");
+            text = Regex.Replace(text, "<[^>]*>", string.Empty);
 
             return text;
         }
@@ -96,6 +98,10 @@ namespace UpdateChecker
             } catch (System.Exception e)
             {
                 throw e;
+            }
+            finally
+            {
+                client.Dispose();
             }
 
             //

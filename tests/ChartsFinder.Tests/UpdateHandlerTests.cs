@@ -46,7 +46,7 @@ namespace ChartsFinder.Tests
 
             UpdateChecker.Version version = handler.GetLastVersion();
             Assert.Equal("1.2.0", version.tag);
-            Assert.Equal("<p>Corrections & nouveautés</p" + Environment.NewLine + "p>Fin</p>", version.change_log);
+            Assert.Equal("Corrections & nouveautés" + Environment.NewLine + "Fin", version.change_log);
             Assert.Equal("https://updates.example/chartsfinder-1.2.0.zip", version.url_download);
             Assert.Equal("Bearer jeton", LastRequest.Headers["Authorization"]);
             Assert.Equal("/api/software/chartsfinder", LastRequest.Url.AbsolutePath);
