@@ -36,7 +36,10 @@ namespace ChartsFinder.Tests
         [Fact]
         public void FromIdentifierAcceptsOnlyACycleOfThatYear()
         {
-            Assert.Equal(new DateTime(2026, 1, 22), Airac.fromIdentifier("2601").getEffective());
+            Airac airac = Airac.fromIdentifier("2601");
+            Assert.Equal(new DateTime(2026, 1, 22), airac.getEffective());
+            Assert.Equal("2601", airac.code);
+            Assert.Equal(new DateTime(2026, 1, 22), airac.releaseDate);
 
             Assert.Throws<ArgumentException>(() => Airac.fromIdentifier("26A1"));
             Assert.Throws<ArgumentException>(() => Airac.fromIdentifier("2614"));

@@ -93,11 +93,15 @@ namespace ChartsFinder.Tests
         public void EnrouteGivesTheFirstTwoChartsAsInfAndSup()
         {
             PointAtSite();
+            var htmlManager = new HtmlManager();
+            Assert.True(htmlManager.GetAllAirportsWithCharts());
 
-            Assert.True(new HtmlManager().GetInfEtSupCharts());
+            Assert.True(htmlManager.GetInfEtSupCharts());
 
             Assert.Equal(Server.BaseUrl + "pdf/FR-ENR-6.1-fr-FR.pdf", Settings.Default.UrlInf);
             Assert.Equal(Server.BaseUrl + "pdf/FR-ENR-6.2-fr-FR.pdf", Settings.Default.UrlSup);
+            // Les aérodromes IFR déjà chargés restent en mémoire.
+            Assert.Equal(3, htmlManager.ListAirport.Count);
         }
 
         [Fact]

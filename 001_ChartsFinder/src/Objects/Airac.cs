@@ -21,6 +21,8 @@ namespace ChartsFinder.Objects
         private Airac(int serial)
         {
             this.serial = serial;
+            this.releaseDate = getEffective();
+            this.code = GetCode(releaseDate);
         }
 
         public Airac(string code, DateTime releaseDate, int serial)
@@ -47,7 +49,7 @@ namespace ChartsFinder.Objects
         public static bool IsValidReleaseDate(DateTime releaseDate)
         {
             TimeSpan difference = releaseDate.Subtract(epoch);
-            float ratio = (float)(difference.TotalSeconds / durationCycle.TotalSeconds);
+            double ratio = difference.TotalSeconds / durationCycle.TotalSeconds;
             // release dates lie a whole number of cycles after the epoch
             return (ratio == Math.Floor(ratio));
         }

@@ -320,9 +320,6 @@ namespace ChartsFinder.Utils
                 // Récupération de la page.
                 DocumentListAirport = Web.Load(urlAirports);
 
-                // Clear de la liste des aéroports.
-                ListAirport.Clear();
-
                 // Récupération des nodes de cartes en route.
                 HtmlNode[] temp = DocumentListAirport.DocumentNode.SelectNodes("/html/body/div[@id='ENRdetails']/div[@id='ENR-6details']/div[contains(@class,'H3')]/a").ToArray();
                 int index = 0;
@@ -450,7 +447,7 @@ namespace ChartsFinder.Utils
                 foreach (HtmlNode item in DocumentCharts.DocumentNode.SelectNodes("/html/body/div[@id='AD-2']/div[@id='AD-2." + icao + "']/div[@id='AD-2.24.eAIP." + icao + "']/div").ToArray())
                 {
                     // Récupération des divs représentant les éléments de la liste.
-                    foreach (HtmlNode div in item.Descendants("div").Where(d => d.Attributes["class"].Value.Contains("Figure")).ToArray())
+                    foreach (HtmlNode div in item.Descendants("div").Where(d => d.GetAttributeValue("class", "").Contains("Figure")).ToArray())
                     {
                         // Enregistrement des nodes contenants l'url vers la bonne carte.
                         HtmlNode temp1 = div.Descendants("a").First();
@@ -499,8 +496,8 @@ namespace ChartsFinder.Utils
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
 
-                // Récupération de la réponse.
-                request.GetResponse();
+                // Récupération de la réponse, fermée aussitôt pour libérer la connexion.
+                request.GetResponse().Close();
 
                 // Ouverture de l'URL.
                 Process.Start(url);

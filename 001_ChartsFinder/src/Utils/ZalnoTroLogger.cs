@@ -35,10 +35,10 @@ namespace ChartsFinder.Utils
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, LOG_URL);
             var exception = e.Argument as Exception;
             StackTrace trace = new StackTrace(exception, true);
-            // StackTrace frames run innermost first, so the last frame is the outermost call the
-            // exception passed through, not where it was thrown. With no frames, GetFrame returns
-            // null and the next line throws inside the worker.
-            var frame = trace.GetFrame(trace.FrameCount - 1);
+            // StackTrace frames run innermost first, so the first frame is where the exception was
+            // thrown. With no frames, GetFrame returns null and the next line throws inside the
+            // worker.
+            var frame = trace.GetFrame(0);
             var lineNumber = frame.GetFileLineNumber();
             var fileName = frame.GetFileName();
             // Only the last path segment is sent. File name is null without debug symbols, and

@@ -121,7 +121,6 @@ namespace ChartsFinder.Windows
             // a full reload of the data.
             if (string.IsNullOrWhiteSpace(activeAiracCode) || ActiveAirac.code != activeAiracCode) // Si l'application se lance pour la première fois ou s'il y a un changement d'AIRAC
             {
-                UpdateCurrentAiracValueInSetting();
                 AiracHasBeenChanged = true;
             }
             else
@@ -461,6 +460,9 @@ namespace ChartsFinder.Windows
 
             if (IsLastMajOk)
             {
+                // The cycle is stored only once its data is fully loaded, so a failed or
+                // interrupted load is started again at the next launch.
+                UpdateCurrentAiracValueInSetting();
                 SetImageLoadOk();
                 tab_enr.IsEnabled = true;
 
@@ -471,12 +473,13 @@ namespace ChartsFinder.Windows
             }
             else
             {
-                // On partial failure, only the IFR and ENROUTE indicators are updated one by one.
+                // On partial failure, only the IFR and ENROUTE parts are updated one by one.
                 // A VFR failure shows up only through IsLastMajOk being false.
                 if (AirportIfrMaj)
                 {
                     img_ifr.Source = new BitmapImage(new Uri("pack://application:,,,/img/ifr_ok.png"));
                     img_ifr.ToolTip = "Les données IFR ont été correctement chargées.\nCliquez pour les actualiser.";
+                    LoadAllAirportsIfr();
 
                     tab_ifr.IsEnabled = true;
                 }
@@ -544,6 +547,7 @@ namespace ChartsFinder.Windows
         private void parsingdataIfr_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             busy_indicator.IsBusy = false;
+            Mouse.OverrideCursor = Cursors.Arrow;
             if (AirportIfrMaj)
             {
                 img_ifr.Source = new BitmapImage(new Uri("pack://application:,,,/img/ifr_ok.png"));
@@ -604,6 +608,7 @@ namespace ChartsFinder.Windows
         private void parsingdataEnr_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             busy_indicator.IsBusy = false;
+            Mouse.OverrideCursor = Cursors.Arrow;
             if (AirportEnrMaj)
             {
                 img_enr.Source = new BitmapImage(new Uri("pack://application:,,,/img/enr_ok.png"));
