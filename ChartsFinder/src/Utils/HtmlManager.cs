@@ -73,8 +73,8 @@ namespace ChartsFinder.Utils
         /// <summary>
         /// Fonction de sauvegarde binaire des listes d'aéroports.
         /// </summary>
-        /// <param name="tuples">Liste des aéroports.</param>
-        private void SaveAirportsIfr(List<Airport> tuples)
+        /// <param name="airports">Liste des aéroports.</param>
+        private void SaveAirportsIfr(List<Airport> airports)
         {
 
             try
@@ -83,7 +83,7 @@ namespace ChartsFinder.Utils
                 // stored as Base64 and decoded again on load.
                 MemoryStream stream = new MemoryStream();
                 BinaryFormatter binFormatter = new BinaryFormatter();
-                binFormatter.Serialize(stream, tuples);
+                binFormatter.Serialize(stream, airports);
                 // The stream is rewound so the Read below copies the whole serialized buffer from
                 // the start.
                 stream.Position = 0;
@@ -105,15 +105,15 @@ namespace ChartsFinder.Utils
         /// <summary>
         /// Fonction de sauvegarde binaire des listes d'aéroports VFR.
         /// </summary>
-        /// <param name="tuples">Liste des aéroports.</param>
-        private void SaveAirportsVfr(List<Airport> tuples)
+        /// <param name="airports">Liste des aéroports.</param>
+        private void SaveAirportsVfr(List<Airport> airports)
         {
             MemoryStream stream = new MemoryStream();
             BinaryFormatter binFormatter = new BinaryFormatter();
 
             try
             {
-                binFormatter.Serialize(stream, tuples);
+                binFormatter.Serialize(stream, airports);
                 stream.Position = 0;
                 byte[] bytes = new byte[stream.Length];
                 stream.Read(bytes, 0, bytes.Length);
@@ -175,9 +175,9 @@ namespace ChartsFinder.Utils
         public void UpdateUrl()
         {
             UrlSia = Settings.Default.UrlSia;
-            UrlWithoutSia = GetUrlWIthoutEnd();
+            UrlWithoutSia = GetUrlWithoutEnd();
             UrlVfr = Settings.Default.UrlVfr;
-            UrlWithoutVfr = GetUrlWIthoutEndVfr();
+            UrlWithoutVfr = GetUrlWithoutEndVfr();
             TempUrlFullPdf = GetUrlFullPdf();
         }
 
@@ -211,7 +211,7 @@ namespace ChartsFinder.Utils
         /// Récupération de l'url sans le PDF.
         /// </summary>
         /// <returns>Version de l'url sans le PDF.</returns>
-        private string GetUrlWIthoutEnd()
+        private string GetUrlWithoutEnd()
         {
             // Keeps every segment but the last, each followed by "/". For example "a/b/c.html"
             // gives "a/b/", which is ready to have a page name appended.
@@ -233,7 +233,7 @@ namespace ChartsFinder.Utils
         /// Récupération de l'url sans le PDF.
         /// </summary>
         /// <returns>Version de l'url sans le PDF.</returns>
-        private string GetUrlWIthoutEndVfr()
+        private string GetUrlWithoutEndVfr()
         {
             // Drops the last two segments, each kept one followed by "/". For example "a/b/c/d"
             // gives "a/b/", which VAC_URL_AIRAC is then appended to.
@@ -321,11 +321,11 @@ namespace ChartsFinder.Utils
                 DocumentListAirport = Web.Load(urlAirports);
 
                 // Récupération des nodes de cartes en route.
-                HtmlNode[] temp = DocumentListAirport.DocumentNode.SelectNodes("/html/body/div[@id='ENRdetails']/div[@id='ENR-6details']/div[contains(@class,'H3')]/a").ToArray();
+                HtmlNode[] enrNodes = DocumentListAirport.DocumentNode.SelectNodes("/html/body/div[@id='ENRdetails']/div[@id='ENR-6details']/div[contains(@class,'H3')]/a").ToArray();
                 int index = 0;
 
                 // Pour chaque node dans la liste des nodes.
-                foreach (HtmlNode node in temp)
+                foreach (HtmlNode node in enrNodes)
                 {
                     // Récupération du chemin de la node.
                     string urlOfNode = node.GetAttributeValue("href", "Erreur");
@@ -334,17 +334,17 @@ namespace ChartsFinder.Utils
                     DocumentEnr = Web.Load(UrlWithoutSia + urlOfNode);
 
                     // Sélection de la node où se trouve l'url vers la carte.
-                    HtmlNode node1 = DocumentEnr.DocumentNode.SelectNodes("/html/body/div[@id='ENR-6']/div/div[contains(@class,'Figure')]/div/a").First();
+                    HtmlNode chartNode = DocumentEnr.DocumentNode.SelectNodes("/html/body/div[@id='ENR-6']/div/div[contains(@class,'Figure')]/div/a").First();
 
                     // Only the first two chart links count: the first sets UrlInf, the second UrlSup.
                     if (index == 0)
                     {
-                        Settings.Default.UrlInf = UrlWithoutSia + node1.GetAttributeValue("href", "error");
+                        Settings.Default.UrlInf = UrlWithoutSia + chartNode.GetAttributeValue("href", "error");
                         index++;
                     }
                     else if (index == 1)
                     {
-                        Settings.Default.UrlSup = UrlWithoutSia + node1.GetAttributeValue("href", "error");
+                        Settings.Default.UrlSup = UrlWithoutSia + chartNode.GetAttributeValue("href", "error");
                         index++;
                     }
                 }
@@ -377,17 +377,17 @@ namespace ChartsFinder.Utils
 
             try
             {
-                foreach (string node in ListAirportVfrLabel)
+                foreach (string label in ListAirportVfrLabel)
                 {
                     var dico = new Dictionary<string, string>();
 
                     // The ICAO is the text before the first space of a "CODE - NAME" label built
                     // by GenerateListAirportsVfr.
-                    string icao = node.Split(' ')[0];
+                    string icao = label.Split(' ')[0];
 
                     // The key is the whole label, so each VFR airport holds exactly one entry that
                     // points to its chart PDF.
-                    dico[node] = FormatUrlVfr(icao);
+                    dico[label] = FormatUrlVfr(icao);
 
                     ListAirportVfr.Add(new Airport(icao, dico));
                 }
@@ -450,10 +450,10 @@ namespace ChartsFinder.Utils
                     foreach (HtmlNode div in item.Descendants("div").Where(d => d.GetAttributeValue("class", "").Contains("Figure")).ToArray())
                     {
                         // Enregistrement des nodes contenants l'url vers la bonne carte.
-                        HtmlNode temp1 = div.Descendants("a").First();
+                        HtmlNode chartLink = div.Descendants("a").First();
 
                         // Récupération des liens.
-                        dicoTemp[temp1.InnerHtml] = UrlWithoutSia + temp1.Attributes["href"].Value;
+                        dicoTemp[chartLink.InnerHtml] = UrlWithoutSia + chartLink.Attributes["href"].Value;
                     }
                 }
             }
