@@ -38,10 +38,10 @@ namespace ChartsFinder.Objects
             // The cast gives whole cycles elapsed; e.g. an instant 29 days after the epoch gives
             // serial 1, effective 7 Feb 1901.
             int serial = (int)(difference.TotalSeconds / durationCycle.TotalSeconds);
-            TimeSpan remainder = new TimeSpan(durationCycle.Ticks * serial); // delta from this.epoch
+            TimeSpan duration = new TimeSpan(durationCycle.Ticks * serial); // delta from this.epoch
 
             // calc dates from serial data to avoid many legacy methods
-            DateTime effective = epoch.Add(remainder);
+            DateTime effective = epoch.Add(duration);
 
             return new Airac(GetCode(effective), effective, serial);
         }

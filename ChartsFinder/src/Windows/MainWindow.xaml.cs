@@ -45,7 +45,7 @@ namespace ChartsFinder.Windows
         private bool HasInternetConnection;
 
         private bool IsLastMajOk;
-        private int TIMEOUT_MS;
+        private int TimeoutMs;
         private string CurrentVersion;
         private System.Timers.Timer Timer;
         private UpdateChecker.Version UpdateVersion;
@@ -63,7 +63,7 @@ namespace ChartsFinder.Windows
             // à une connexion internet.
             Topmost = Properties.Settings.Default.OnTop;
             // The Timer setting is stored in seconds, and the background loads need milliseconds.
-            TIMEOUT_MS = (Properties.Settings.Default.Timer * 1000);
+            TimeoutMs = (Properties.Settings.Default.Timer * 1000);
 
             CheckForInternetConnection();
 
@@ -404,7 +404,7 @@ namespace ChartsFinder.Windows
             BgwLoadDataIfr.RunWorkerAsync();
             // Each load creates a new Timer and replaces the field. The handlers stop whichever
             // instance the field holds when they run.
-            Timer = new System.Timers.Timer(TIMEOUT_MS);
+            Timer = new System.Timers.Timer(TimeoutMs);
             Timer.Elapsed += EndOfTimer;
             Timer.Start();
         }
@@ -422,10 +422,10 @@ namespace ChartsFinder.Windows
                 BgwLoadDataIfr.Dispose();
                 Timer.Stop();
                 Timer.Close();
-                // TIMEOUT_MS is converted back to whole seconds for the dialog title. The escaped
+                // TimeoutMs is converted back to whole seconds for the dialog title. The escaped
                 // m and s are printed as literal letters, so a setting of 90 gives 90000 ms and
                 // shows as "01m30s".
-                string duration = TimeSpan.FromSeconds(TIMEOUT_MS / 1000).ToString("mm\\mss\\s");
+                string duration = TimeSpan.FromSeconds(TimeoutMs / 1000).ToString("mm\\mss\\s");
                 Dispatcher.Invoke(new Action(() =>
                 {
                     busy_indicator.IsBusy = false;
@@ -523,7 +523,7 @@ namespace ChartsFinder.Windows
             busy_indicator.IsBusy = true;
             Mouse.OverrideCursor = Cursors.Wait;
             BgwLoadDataIfr.RunWorkerAsync();
-            Timer = new System.Timers.Timer(TIMEOUT_MS);
+            Timer = new System.Timers.Timer(TimeoutMs);
             Timer.Elapsed += EndOfTimerIfr;
             Timer.Start();
         }
@@ -583,7 +583,7 @@ namespace ChartsFinder.Windows
             busy_indicator.IsBusy = true;
             Mouse.OverrideCursor = Cursors.Wait;
             BgwLoadDataEnr.RunWorkerAsync();
-            Timer = new System.Timers.Timer(TIMEOUT_MS);
+            Timer = new System.Timers.Timer(TimeoutMs);
             Timer.Elapsed += EndOfTimerEnr;
             Timer.Start();
         }
@@ -596,7 +596,7 @@ namespace ChartsFinder.Windows
                 BgwLoadDataEnr.Dispose();
                 Timer.Stop();
                 Timer.Close();
-                string duration = TimeSpan.FromSeconds(TIMEOUT_MS / 1000).ToString("mm\\mss\\s");
+                string duration = TimeSpan.FromSeconds(TimeoutMs / 1000).ToString("mm\\mss\\s");
                 Dispatcher.Invoke(new Action(() =>
                 {
                     busy_indicator.IsBusy = false;
@@ -638,7 +638,7 @@ namespace ChartsFinder.Windows
             Topmost = Properties.Settings.Default.OnTop;
             // The new timeout is read after the dialog closes and applies only to loads started
             // later. A timer that is already running keeps its interval.
-            TIMEOUT_MS = Properties.Settings.Default.Timer * 1000;
+            TimeoutMs = Properties.Settings.Default.Timer * 1000;
         }
         #endregion
 
