@@ -7,8 +7,7 @@ namespace UpdateChecker
     /// </summary>
     public class Version
     {
-        public string tag { get; set; } // Nom de la version (exemple
-        // 1.0.0)
+        public string tag { get; set; } // Nom de la version (exemple 1.0.0)
 
         public string change_log { get; set; } // Changelog en fr
         public string change_log_en { get; set; } // Changelog en en
